@@ -287,7 +287,7 @@ namespace EbnfVisualizer
                     else
                     {
                         // Loop next grammar menu item
-                        quickLoadIndex = i;
+                        quickLoadIndex = i + (quickLoadIndex + 1 - i) % quickLoadMaxCount;
                         mi = menuItemFile.MenuItems[quickLoadIndex];
                         mi.Text = path;
                     }

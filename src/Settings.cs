@@ -243,7 +243,7 @@ namespace EbnfVisualizer {
 		public static Settings ReadSettings(string settingsFile) {
 			// First, take the default settings. If the settings file fails to load,
 			// we can just return these.
-			Settings settings = DefaultSettings;
+			Settings settings = new Settings(DefaultSettings);
 
 			XmlReaderSettings xmlSettings = new XmlReaderSettings();
 			xmlSettings.ValidationType = ValidationType.None;
@@ -303,7 +303,7 @@ namespace EbnfVisualizer {
 							else if (nodeName == s_foreColor)
 								settings.foreColor = Color.FromArgb(reader.ReadElementContentAsInt());
 							else if (nodeName == s_linePenWidth)
-								reader.ReadElementContentAsInt();
+								settings.linePen = new Pen(settings.foreColor, reader.ReadElementContentAsInt());
 							else if (nodeName == s_drawTitle)
 								settings.drawTitle = reader.ReadElementContentAsBoolean();
 						}
@@ -317,7 +317,6 @@ namespace EbnfVisualizer {
 			catch (XmlException) {
 				// error in XML - use defaults
 				Program.Output.Error("Unable to read settings file - using defaults");
-				// Any values assigned before the error remain in the shared default object.
 				settings = DefaultSettings;
 			}
 
@@ -358,7 +357,7 @@ namespace EbnfVisualizer {
 			get {
 				// The path is only built once
 				if (settingsFileName == null) 
-					settingsFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"EBNF-Visualizer\Settings.xml");
+					settingsFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "EBNF-Visualizer", "Settings.xml");
 				return settingsFileName;
 			}
 		}
