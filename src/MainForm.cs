@@ -197,7 +197,7 @@ namespace EbnfVisualizer
             try
             {
                 // A relative name resolves against the current working directory.
-                Process.Start("manual.html");
+                Program.Open("manual.html");
             }
             catch
             {
@@ -230,12 +230,9 @@ namespace EbnfVisualizer
 
         private void menuItemEditGrammar_Click(object sender, EventArgs e)
         {
-            ProcessStartInfo psi = new ProcessStartInfo();
-            psi.FileName = ebnfViewer.FileName;
             // Shell execution opens the grammar file in whichever program is associated with its
             // extension.
-            psi.UseShellExecute = true;
-            System.Diagnostics.Process.Start(psi);
+            Program.Open(ebnfViewer.FileName);
         }
 
         /// <summary>

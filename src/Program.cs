@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Windows.Forms;
 
 namespace EbnfVisualizer
@@ -28,6 +30,21 @@ namespace EbnfVisualizer
             EventHandler<EventArgs> handler = SettingsChanged;
             if (handler != null)
                 handler(null, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Hands a file to the desktop's opener. Mono's shell execution fails on a document
+        /// ("Access denied"), so on Unix the file goes to xdg-open itself. A file that is not
+        /// there throws, as the shell does on Windows.
+        /// </summary>
+        public static void Open(string fileName)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+                Process.Start(fileName);
+            else if (File.Exists(fileName))
+                Process.Start("xdg-open", "\"" + fileName + "\"");
+            else
+                throw new FileNotFoundException(fileName);
         }
 
         [STAThread]

@@ -42,7 +42,7 @@ namespace EbnfVisualizer
             font = settings.Font;
             foreColor = settings.ForeColor;
             buttonFont.Text = font.Name + ", " + font.SizeInPoints + " pt";
-            buttonColor.BackColor = foreColor;
+            buttonColor.ForeColor = foreColor;
         }
 
         private void ButtonFont_Click(object sender, EventArgs e)
@@ -65,7 +65,7 @@ namespace EbnfVisualizer
                 if (dlg.ShowDialog() != DialogResult.OK)
                     return;
                 foreColor = dlg.Color;
-                buttonColor.BackColor = foreColor;
+                buttonColor.ForeColor = foreColor;
             }
         }
 

@@ -169,6 +169,22 @@ namespace EbnfVisualizer.Tests
         }
 
         [Fact]
+        public void Help_WithoutTheManualInTheWorkingFolder_SaysItWasNotFound()
+        {
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            try
+            {
+                Tools.Menu(form, 2)[1].PerformClick();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
+            Assert.Contains("File named manual.html was not found!", Tools.Output(form));
+        }
+
+        [Fact]
         public void Exit_ClosesTheWindow()
         {
             form.Show();
