@@ -202,7 +202,11 @@ namespace EbnfVisualizer
 	  {
 	    using (Graphics g = this.CreateGraphics ())
 	    {
+	      // The image shown before is released once the new one replaces it.
+	      Image oldImage = this.pictureBox.Image;
           this.pictureBox.Image = Node.DrawRuleImage (g.GetHdc (), this.ruleSymbol);
+	      if (oldImage != null)
+	        oldImage.Dispose ();
 	      // The device context must be released before the Graphics object is disposed.
 	      g.ReleaseHdc ();
 	    }
@@ -324,6 +328,12 @@ namespace EbnfVisualizer
 
 	  protected override void Dispose (bool disposing)
 	  {
+	    if (disposing)
+	    {
+	      // The settings event is static and the watcher holds the folder open, so both are let go.
+	      Program.SettingsChanged -= new EventHandler<EventArgs>(OnSettingsChanged);
+	      this.watcher.Dispose ();
+	    }
 	    if (disposing && (components != null))
 	    {
 	      components.Dispose ();

@@ -118,15 +118,17 @@ namespace EbnfVisualizer
 
         private void MenuItemLoad_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "EBNF files (*.ebnf)|*.ebnf";
-            dlg.FilterIndex = 1;
-            dlg.RestoreDirectory = true;
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.Filter = "EBNF files (*.ebnf)|*.ebnf";
+                dlg.FilterIndex = 1;
+                dlg.RestoreDirectory = true;
 
-            if (dlg.ShowDialog() != DialogResult.OK)
-                return;
+                if (dlg.ShowDialog() != DialogResult.OK)
+                    return;
  
-            LoadGrammar(dlg.FileName);
+                LoadGrammar(dlg.FileName);
+            }
         }
 
         private void MenuItemSave_Click(object sender, EventArgs e)

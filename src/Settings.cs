@@ -129,7 +129,7 @@ namespace EbnfVisualizer {
 				this.componentGapHeight = value;
 				// Arc size should not be greater than the 'radius' of the double line
 				if (componentGapHeight / 2 + AdjustedFontHeight / 2 < defaultComponentArcSize)
-					this.componentArcSize = (componentGapHeight + Program.Settings.AdjustedFontHeight) / 2;
+					this.componentArcSize = (componentGapHeight + AdjustedFontHeight) / 2;
 				else
 					this.componentArcSize = defaultComponentArcSize;
 
@@ -303,7 +303,7 @@ namespace EbnfVisualizer {
 							else if (nodeName == s_foreColor)
 								settings.foreColor = Color.FromArgb(reader.ReadElementContentAsInt());
 							else if (nodeName == s_linePenWidth)
-								settings.linePen = new Pen(settings.foreColor, reader.ReadElementContentAsInt());
+								settings.linePen = new Pen(settings.foreColor, reader.ReadElementContentAsFloat());
 							else if (nodeName == s_drawTitle)
 								settings.drawTitle = reader.ReadElementContentAsBoolean();
 						}

@@ -77,6 +77,20 @@ namespace EbnfVisualizer.Tests
         }
 
         [Fact]
+        public void ReadSettings_RestoresAFractionalLineWidthInTheLineColour()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Settings>\n  <ComponentGapWidth>40</ComponentGapWidth>\n  <ForeColor>-65536</ForeColor>\n  <LinePenWidth>2.5</LinePenWidth>\n</Settings>");
+
+            Settings settings = Settings.ReadSettings(file);
+
+            Assert.Equal(40, settings.ComponentGapWidth);
+            Assert.Equal(2.5f, settings.LinePen.Width);
+            Assert.Equal(-65536, settings.LinePen.Color.ToArgb());
+            Assert.DoesNotContain("Error", Tools.Text(output));
+        }
+
+        [Fact]
         public void ComponentGapHeight_ShrinksTheArcToAnEvenHalfOfGapAndFontHeight()
         {
             Settings settings = Program.Settings;
