@@ -140,14 +140,14 @@ namespace EbnfVisualizer
         // EMF is written from the raw metafile bits rather than through Image.Save.
         if (format == ImageFormat.Emf)
         {
-          this.SaveEnhancedMetadataFile(fileName);
+          this.SaveEnhancedMetafile(fileName);
           return;
         }
         else
           this.pictureBox.Image.Save(fileName, format);
       }
 
-      private void SaveEnhancedMetadataFile(string fileName)
+      private void SaveEnhancedMetafile(string fileName)
       {
         Metafile metafile = this.pictureBox.Image as Metafile;
 
@@ -184,7 +184,7 @@ namespace EbnfVisualizer
           string fileName = Path.Combine(folderName, name + ".emf");
           this.ruleSymbol = symbol;
           this.DrawRuleImage();
-          this.SaveEnhancedMetadataFile(fileName);
+          this.SaveEnhancedMetafile(fileName);
         }
         this.ruleSymbol = oldRuleSymbol;
         this.DrawRuleImage();
