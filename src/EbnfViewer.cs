@@ -109,20 +109,20 @@ namespace EbnfVisualizer
           {
             IntPtr hEnhMF = metafile.GetHenhmetafile();
 
-            if (!hEnhMF.Equals(new IntPtr(0)))
+            if (!hEnhMF.Equals(IntPtr.Zero))
             {
               // The copy goes to the clipboard, which owns it from then on. The original handle is
               // deleted below.
-              IntPtr hEMF = NativeMethods.CopyEnhMetaFile(hEnhMF, new IntPtr(0));
+              IntPtr hEMF = NativeMethods.CopyEnhMetaFile(hEnhMF, IntPtr.Zero);
 
-              if (!hEMF.Equals(new IntPtr(0)))
+              if (!hEMF.Equals(IntPtr.Zero))
               {
                 if (NativeMethods.OpenClipboard(this.Handle))
                 {
                   if (NativeMethods.EmptyClipboard())
                   {
                     // 14 is CF_ENHMETAFILE.
-                    IntPtr hRes = NativeMethods.SetClipboardData((uint)14, hEMF);
+                    NativeMethods.SetClipboardData(14, hEMF);
                     NativeMethods.CloseClipboard();
                   }
                 }
@@ -180,8 +180,7 @@ namespace EbnfVisualizer
         Symbol oldRuleSymbol = this.ruleSymbol;
         foreach (Symbol symbol in Symbol.Rules)
         {
-          string name = symbol.Name;
-          string fileName = Path.Combine(folderName, name + ".emf");
+          string fileName = Path.Combine(folderName, symbol.Name + ".emf");
           this.ruleSymbol = symbol;
           this.DrawRuleImage();
           this.SaveEnhancedMetafile(fileName);
@@ -219,7 +218,7 @@ namespace EbnfVisualizer
 	  private Node FindNodeFromPoint (Node n, PointF p)
 	  {
 	    bool up = true;
-	    for (; (n != null) && (up != false); n = n.NextNode)
+	    for (; (n != null) && up; n = n.NextNode)
 	    {
 	      if (n.NodeType == NodeType.NonTerminal)
 	      {
@@ -298,7 +297,7 @@ namespace EbnfVisualizer
 
 	    if (e.Button == MouseButtons.Left)
 	    {
-	      Node n = this.FindNodeFromPoint ((Node)this.ruleSymbol.Graph.l, new PointF (e.X, e.Y));
+	      Node n = this.FindNodeFromPoint (this.ruleSymbol.Graph.l, new PointF (e.X, e.Y));
 
 	      if (n != null)
 	      {
