@@ -61,11 +61,11 @@ namespace EbnfVisualizer
         /// <summary>
         /// Convert a Message to its text string.
         /// </summary>
-        /// <param name="utfMessage">The message to convert.</param>
-        public static implicit operator string(Message utfMessage)
+        /// <param name="message">The message to convert.</param>
+        public static implicit operator string(Message message)
         {
             // A null Message throws NullReferenceException here rather than converting to null.
-            return utfMessage.ToString();
+            return message.ToString();
         }
 
         /// <summary>
